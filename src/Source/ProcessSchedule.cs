@@ -1,0 +1,7 @@
+namespace PBCall
+{
+    class ProcessSchedule
+    {
+        public string StartTime;
+    }
+}
