@@ -237,6 +237,7 @@ namespace PBCall
                     h.proc.Kill();
             }
 
+            notifyIcon.Dispose();
             Application.Exit();
         }
     }
