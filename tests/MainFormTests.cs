@@ -16,9 +16,6 @@ namespace PBCall.Tests
         private const string Args = "FUNC=f_principal EMPRESA=1 UID=usuario,PWD=senha";
         private static readonly string Stub = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/pbapp.sh"));
 
-        // DataSet only infers the Schedules table when some Config has Schedules: a 00:00 schedule that a test never reaches.
-        private static readonly string Midnight = Config("f_noturna", Stub, "00:00");
-
         private readonly string folder = Path.Combine(Path.GetTempPath(), "PBCall.Tests." + Guid.NewGuid().ToString("N"));
         private readonly string originalFolder = Environment.CurrentDirectory;
         private MainForm form;
@@ -74,7 +71,7 @@ namespace PBCall.Tests
         [Fact]
         public void ProgramWithoutSchedulesIsStartedWithItsArgumentsAndAgainAfterItExits()
         {
-            Start(Config("f_principal", Stub, null), Midnight);
+            Start(Config("f_principal", Stub, null));
 
             var lines = WaitLines("pbapp.log", l => l.Length >= 2, 20);
 
@@ -100,7 +97,7 @@ namespace PBCall.Tests
         [Fact]
         public void InvalidProcessPathsAreWrittenToTheLog()
         {
-            Start(Config("f_vazio", " ", null), Config("f_inexistente", Path.Combine(folder, "inexistente.sh"), null), Midnight);
+            Start(Config("f_vazio", " ", null), Config("f_inexistente", Path.Combine(folder, "inexistente.sh"), null));
 
             var lines = WaitLines("PBCall_log.txt", l => l.Length >= 2, 10);
 
@@ -112,7 +109,7 @@ namespace PBCall.Tests
         [Fact]
         public void SairKillsTheProgramsAndStartsNoMore()
         {
-            Start(Config("f_principal", Stub, null), Midnight);
+            Start(Config("f_principal", Stub, null));
             WaitLines("pbapp.log", l => l.Length >= 1, 20);
             var proc = ((List<ProcessConfig>)typeof(MainForm).GetField("_lstProc", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form))[0].proc;
 

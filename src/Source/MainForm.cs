@@ -59,7 +59,7 @@ namespace PBCall
 
                     List<ProcessSchedule> lst = null;
 
-                    DataRow[] drs = ds.Tables["Schedules"].Select("Config_Id=" + Convert.ToString(drPC["Config_Id"]));
+                    DataRow[] drs = ds.Tables["Schedules"]?.Select("Config_Id=" + Convert.ToString(drPC["Config_Id"])) ?? new DataRow[0];
                     if (drs.Length > 0)
                     {
                         Int32 id = Convert.ToInt32(drs[0]["Schedules_Id"]);
@@ -88,7 +88,8 @@ namespace PBCall
             {
                 saveLog(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " - Falha ao criar lista de processos: " + ex.Message);
                 MessageBox.Show("Falha ao iniciar a aplicação. A aplicação será encerrada.", "ATENÇÃO!");
-                Application.Exit();
+                notifyIcon.Dispose();
+                Environment.Exit(1);
             }
         }
 
