@@ -56,8 +56,7 @@ namespace PBCall
                 HashProvider.Clear();
             }
 
-            string s = UTF8.GetString(Results);
-            return s;
+            return UTF8.GetString(Results);
         }
         #endregion
     }
