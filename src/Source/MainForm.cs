@@ -99,29 +99,29 @@ namespace PBCall
 
         private void CheckProcess(object sender, System.Timers.ElapsedEventArgs e)
         {
-            foreach (ProcessConfig h in _lstProc)
+            foreach (ProcessConfig config in _lstProc)
             {
-                if (h.proc == null || h.proc.HasExited)
+                if (config.proc == null || config.proc.HasExited)
                 {
-                    if (h.processSchedule != null)
+                    if (config.processSchedule != null)
                     {
-                        if (h.lastExecution == DateTime.MinValue)
-                            h.lastExecution = DateTime.Now;
+                        if (config.lastExecution == DateTime.MinValue)
+                            config.lastExecution = DateTime.Now;
 
                         DateTime planDate = DateTime.Now;
 
-                        foreach (ProcessSchedule hs in h.processSchedule)
+                        foreach (ProcessSchedule schedule in config.processSchedule)
                         {
-                            planDate = new DateTime(planDate.Year, planDate.Month, planDate.Day, Convert.ToInt32(hs.StartTime.Substring(0, 2)), Convert.ToInt32(hs.StartTime.Substring(3, 2)), 0);
-                            if (planDate <= DateTime.Now && planDate > h.lastExecution) 
+                            planDate = new DateTime(planDate.Year, planDate.Month, planDate.Day, Convert.ToInt32(schedule.StartTime.Substring(0, 2)), Convert.ToInt32(schedule.StartTime.Substring(3, 2)), 0);
+                            if (planDate <= DateTime.Now && planDate > config.lastExecution) 
                             {
-                                h.lastExecution = DateTime.Now;
-                                startProcess(h);
+                                config.lastExecution = DateTime.Now;
+                                startProcess(config);
                             }
                         }
                     }
                     else
-                        startProcess(h);
+                        startProcess(config);
                 }
             }
         }
@@ -232,10 +232,10 @@ namespace PBCall
         {
             checkProcessTimer.Stop();
 
-            foreach (ProcessConfig h in _lstProc)
+            foreach (ProcessConfig config in _lstProc)
             {
-                if (h.proc != null && !h.proc.HasExited)
-                    h.proc.Kill();
+                if (config.proc != null && !config.proc.HasExited)
+                    config.proc.Kill();
             }
 
             notifyIcon.Dispose();
